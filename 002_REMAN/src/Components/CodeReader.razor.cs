@@ -81,7 +81,7 @@ namespace REMAN.Components
                     {
                         // The text is rendered as raw markup through lastMsg, so database fields
                         // are HTML-encoded. The shown quantity keeps its sign, for example "-1 x".
-                        lastMessage = $"<h4>Operation Confirmed!</h4><b>{qtyMov} x {WebUtility.HtmlEncode(currRecord.MaterialNav.MatExtCode)}</b> {WebUtility.HtmlEncode(currRecord.MaterialNav.MatDesc)} <div class=\"small\">{currRecord.LMm:N3}x{currRecord.WMm:N3}x{currRecord.TMm:N3}</div>";
+                        lastMessage = $"<h4>Operation Confirmed!</h4><b>{qtyMov} x {WebUtility.HtmlEncode(currRecord.MaterialNav.MatExtCode+"")}</b> {WebUtility.HtmlEncode(currRecord.MaterialNav.MatDesc)} <div class=\"small\">{currRecord.LMm:N3}x{currRecord.WMm:N3}x{currRecord.TMm:N3}</div>";
                     } else
                     {
                         lastMessage = $"<h4>Operation Confirmed!</h4><b>{qtyMov} x ND</b> ??? <div class=\"small\">{currRecord.LMm:N3}x{currRecord.WMm:N3}x{currRecord.TMm:N3}</div>";
@@ -149,7 +149,7 @@ namespace REMAN.Components
                 lastCmd = newVal;
                 if (rawData!.MaterialNav != null)
                 {
-                    lastMessage = $"<b>{WebUtility.HtmlEncode(rawData.MaterialNav.MatExtCode)}</b> {WebUtility.HtmlEncode(rawData.MaterialNav.MatDesc)} <div class=\"small\">{rawData.LMm:N3}x{rawData.WMm:N3}x{rawData.TMm:N3}</div>";
+                    lastMessage = $"<b>{WebUtility.HtmlEncode(rawData.MaterialNav.MatExtCode+"")}</b> {WebUtility.HtmlEncode(rawData.MaterialNav.MatDesc)} <div class=\"small\">{rawData.LMm:N3}x{rawData.WMm:N3}x{rawData.TMm:N3}</div>";
                 } else
                 {
                     lastMessage = $"<b>ND</b> ??? <div class=\"small\">{rawData.LMm:N3}x{rawData.WMm:N3}x{rawData.TMm:N3}</div>";
