@@ -69,12 +69,12 @@ namespace TALMEVEX.Data.Controllers
         }
 
         /// <summary>
-        /// The remnant whose RemDtmx (its id as text) is the code, or null
+        /// The remnant that the code names (RemDtmx is its id as text), or null; the caller checks
+        /// that RemDtmx matches the code exactly
         /// </summary>
         public RemnantsModel? RemnantGetByQr(string qrCode)
         {
-            RemnantsModel? answ = int.TryParse(qrCode, out int remnId) ? RemnantGetByid(remnId) : null;
-            return answ?.RemDtmx == qrCode ? answ : null;
+            return int.TryParse(qrCode, out int remnId) ? RemnantGetByid(remnId) : null;
         }
 
         /// <summary>
