@@ -77,5 +77,18 @@ namespace REMAN.Tests
             // the form clears itself after 3 s
             reader.WaitForAssertion(() => Assert.DoesNotContain("Operation Confirmed!", reader.Markup), TimeSpan.FromSeconds(6));
         }
+
+        [Fact]
+        public void Confirm_PickupWithNoStock_ShowsError()
+        {
+            var empty = db.AddRemnant(db.AddMaterial(1002), 400, 300, 0);
+            var reader = Scan<Pickup>(empty.RemDtmx);
+
+            reader.Find("button.btn-success").Click();
+
+            reader.WaitForAssertion(() => Assert.Contains($"Error: code {empty.RemDtmx} not moved", reader.Markup));
+            Assert.DoesNotContain("Operation Confirmed!", reader.Markup);
+            Assert.Equal(0, db.QtyOf(empty.RemnID));
+        }
     }
 }

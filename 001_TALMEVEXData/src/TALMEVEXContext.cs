@@ -25,7 +25,7 @@ namespace TALMEVEX.Data
 
         /// <summary>
         /// Every context built from options applies pending migrations on construction, so each new
-        /// instance can touch the schema.
+        /// instance can touch the schema; a failed migration is logged and thrown.
         /// </summary>
         public TALMEVEXContext(DbContextOptions<TALMEVEXContext> options)
             : base(options)
@@ -40,6 +40,7 @@ namespace TALMEVEX.Data
             catch (Exception exMigrate)
             {
                 Log.Error(exMigrate, "Exception during context initialization 02");
+                throw;
             }
         }
 
@@ -137,8 +138,8 @@ namespace TALMEVEX.Data
             });
         }
         /// <summary>
-        /// Same as the migration in the options constructor, for contexts built another way; errors
-        /// are logged, never thrown.
+        /// Migrates like the options constructor, for contexts built another way; here errors are
+        /// logged, never thrown.
         /// </summary>
         public void DbForceMigrate()
         {

@@ -77,7 +77,13 @@ namespace REMAN.Components
                     var rawData = await DataService.RemnantsMovMag(currRecord, currUserId, qtyMov);
                     alertMessage = "";
                     lastCmd = "";
-                    if (currRecord!.MaterialNav != null)
+                    if (!rawData)
+                    {
+                        // nothing written (no stock left or a DB error): no confirmation
+                        alertMessage = $"Error: code {WebUtility.HtmlEncode(currRecord.RemDtmx)} not moved";
+                        lastMessage = "";
+                    }
+                    else if (currRecord!.MaterialNav != null)
                     {
                         // The text is rendered as raw markup through lastMsg, so database fields
                         // are HTML-encoded. The shown quantity keeps its sign, for example "-1 x".

@@ -59,9 +59,8 @@ namespace REMAN.Data
         }
 
         /// <summary>
-        /// Removes the materials key, the plain remnants key and every filtered remnants key this
-        /// instance recorded in cachedDataList. QR lookups cached by SearchQrRemnant are not
-        /// tracked here and only leave the cache on expiry.
+        /// Removes the materials key, the plain remnants key and every filtered remnants and QR
+        /// lookup key this instance recorded in cachedDataList.
         /// </summary>
         public async Task InvalidateAllCache()
         {
@@ -268,6 +267,10 @@ namespace REMAN.Data
                 // receives an empty RemnantsModel.
                 if (foundItem != null && foundItem.RemDtmx == QrCode)
                 {
+                    if (!cachedDataList.Contains(cacheKey))
+                    {
+                        cachedDataList.Add(cacheKey);
+                    }
                     jsonData = JsonConvert.SerializeObject(foundItem, JSSettings);
                     listBytes = Encoding.UTF8.GetBytes(jsonData);
                     await distributedCache.SetAsync(cacheKey, listBytes, cacheOpt(false));
@@ -318,7 +321,8 @@ namespace REMAN.Data
 
         private readonly IMemoryCache memoryCache;
         /// <summary>
-        /// Per instance, and holds only the keys added through RemnantsGetFilt on this instance.
+        /// Per instance, and holds only the keys added through RemnantsGetFilt and SearchQrRemnant on
+        /// this instance.
         /// </summary>
         private List<string> cachedDataList = new List<string>();
         private int chAbsExp = 300;
