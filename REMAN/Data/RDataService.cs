@@ -80,9 +80,7 @@ namespace REMAN.Data
         {
             // check in redis or return data from DB
             List<MaterialDTO> dbResult = new List<MaterialDTO>();
-            byte[]? listBytes;
-            var rawList = await distributedCache.GetAsync(rKeyMaterials);
-            listBytes = rawList;
+            byte[]? listBytes = await distributedCache.GetAsync(rKeyMaterials);
             // A null byte array is a cache miss. A hit whose JSON is "null" deserializes to null,
             // which is replaced with an empty list below.
             if (listBytes != null)
@@ -146,9 +144,7 @@ namespace REMAN.Data
             {
                 cachedDataList.Add(cacheKey);
             }
-            byte[]? listBytes;
-            var rawList = await distributedCache.GetAsync(cacheKey);
-            listBytes = rawList;
+            byte[]? listBytes = await distributedCache.GetAsync(cacheKey);
             if (listBytes != null)
             {
                 var serList = System.Text.Encoding.UTF8.GetString(listBytes);
@@ -249,9 +245,7 @@ namespace REMAN.Data
             RemnantsModel answ = new RemnantsModel();
             string jsonData = "";
             string cacheKey = $"{rKeyQrRemnants}:{QrCode}";
-            byte[]? listBytes;
-            var rawList = await distributedCache.GetAsync(cacheKey);
-            listBytes = rawList;
+            byte[]? listBytes = await distributedCache.GetAsync(cacheKey);
             if (listBytes != null)
             {
                 var serList = System.Text.Encoding.UTF8.GetString(listBytes);
