@@ -74,20 +74,20 @@ namespace REMAN.Components
                 // rileggo record a DB
                 if(currRecord != null)
                 {
-                    var rawData = await DataService.RemnantsMovMag(currRecord, currUserId, qtyMov);
+                    var moved = await DataService.RemnantsMovMag(currRecord, currUserId, qtyMov);
                     alertMessage = "";
                     lastCmd = "";
-                    if (!rawData)
+                    if (!moved)
                     {
                         // nothing written (no stock left or a DB error): no confirmation
                         alertMessage = $"Error: code {WebUtility.HtmlEncode(currRecord.RemDtmx)} not moved";
                         lastMessage = "";
                     }
-                    else if (currRecord!.MaterialNav != null)
+                    else if (currRecord.MaterialNav != null)
                     {
                         // The text is rendered as raw markup through lastMsg, so database fields
                         // are HTML-encoded. The shown quantity keeps its sign, for example "-1 x".
-                        lastMessage = $"<h4>Operation Confirmed!</h4><b>{qtyMov} x {WebUtility.HtmlEncode(currRecord.MaterialNav.MatExtCode+"")}</b> {WebUtility.HtmlEncode(currRecord.MaterialNav.MatDesc)} <div class=\"small\">{currRecord.LMm:N3}x{currRecord.WMm:N3}x{currRecord.TMm:N3}</div>";
+                        lastMessage = $"<h4>Operation Confirmed!</h4><b>{qtyMov} x {WebUtility.HtmlEncode(currRecord.MaterialNav.MatExtCode.ToString())}</b> {WebUtility.HtmlEncode(currRecord.MaterialNav.MatDesc)} <div class=\"small\">{currRecord.LMm:N3}x{currRecord.WMm:N3}x{currRecord.TMm:N3}</div>";
                     } else
                     {
                         lastMessage = $"<h4>Operation Confirmed!</h4><b>{qtyMov} x ND</b> ??? <div class=\"small\">{currRecord.LMm:N3}x{currRecord.WMm:N3}x{currRecord.TMm:N3}</div>";
@@ -153,9 +153,9 @@ namespace REMAN.Components
             {
                 currRecord = rawData;
                 lastCmd = newVal;
-                if (rawData!.MaterialNav != null)
+                if (rawData.MaterialNav != null)
                 {
-                    lastMessage = $"<b>{WebUtility.HtmlEncode(rawData.MaterialNav.MatExtCode+"")}</b> {WebUtility.HtmlEncode(rawData.MaterialNav.MatDesc)} <div class=\"small\">{rawData.LMm:N3}x{rawData.WMm:N3}x{rawData.TMm:N3}</div>";
+                    lastMessage = $"<b>{WebUtility.HtmlEncode(rawData.MaterialNav.MatExtCode.ToString())}</b> {WebUtility.HtmlEncode(rawData.MaterialNav.MatDesc)} <div class=\"small\">{rawData.LMm:N3}x{rawData.WMm:N3}x{rawData.TMm:N3}</div>";
                 } else
                 {
                     lastMessage = $"<b>ND</b> ??? <div class=\"small\">{rawData.LMm:N3}x{rawData.WMm:N3}x{rawData.TMm:N3}</div>";
